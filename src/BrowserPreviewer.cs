@@ -157,29 +157,31 @@ namespace XBrowserPreview
 					sFile += DateTime.Now.ToString("_mmss");
 				sFile += ".html";
 
-				// Create an XmlWriter
-				var writer = XmlWriter.Create(sFile);
+				// Create an XmlWriter; disposing it closes the page even when the stylesheet or the
+				// transform fails.
+				using (var writer = XmlWriter.Create(sFile))
+				{
+					// Load the style sheet, we can change the output style at runtime just by using
+					// difference style sheet Load .
+					//
+					var assembly = System.Reflection.Assembly.GetExecutingAssembly();
+					// The name string has two uses: it picks the embedded stylesheet and names the
+					// output file. "Totals" loads "<assembly name>.stylesheets.Totals.xslt".
+					string resourceName = assembly.GetName().Name + ".stylesheets." + name + ".xslt";
 
-				// Load the style sheet, we can change the output style at runtime just by using
-				// difference style sheet Load .
-				//
-				var assembly = System.Reflection.Assembly.GetExecutingAssembly();
-				// The name string has two uses: it picks the embedded stylesheet and names the
-				// output file. "Totals" loads "<assembly name>.stylesheets.Totals.xslt".
-				string resourceName = assembly.GetName().Name + ".stylesheets." + name + ".xslt";
+					XmlReader xslReader = XmlReader.Create(assembly.GetManifestResourceStream(resourceName));
+					XslCompiledTransform xslTrans = new XslCompiledTransform();
+					XsltSettings settings = new XsltSettings();
+					// Embedded script blocks in the stylesheets are compiled and run only with this
+					// set.
+					settings.EnableScript = true;
+					xslTrans.Load(xslReader, settings, null);
 
-				XmlReader xslReader = XmlReader.Create(assembly.GetManifestResourceStream(resourceName));
-				XslCompiledTransform xslTrans = new XslCompiledTransform();
-				XsltSettings settings = new XsltSettings();
-				// Embedded script blocks in the stylesheets are compiled and run only with this
-				// set.
-				settings.EnableScript = true;
-				xslTrans.Load(xslReader, settings, null);
-
-				// Transform it
-				xslTrans.Transform(docNav, writer);
-				// Closing flushes the page to disk before the browser is started on it.
-				writer.Close();
+					// Transform it
+					xslTrans.Transform(docNav, writer);
+					// Closing flushes the page to disk before the browser is started on it.
+					writer.Close();
+				}
 
 				// Open the transformed document with its default program.
 				System.Diagnostics.Process.Start(sFile);

@@ -95,6 +95,18 @@ namespace XBrowserPreview
 			}
 		}
 
+		[Fact]
+		public void AReportWhoseTransformFailsLeavesItsPageClosedForTheCleanup()
+		{
+			string page = Path.Combine(TempDir, "MainScreen.html");
+			// The data parses, but the page's writer refuses the control character it holds.
+			BrowserPreviewer.Preview("<case><client>Ada&#1;</client></case>", 1, 1, 0);
+			CloseBox("DoPreview");
+			// A writer still open on the page would hold it and keep the cleanup from deleting it.
+			using (new FileStream(page, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+			WaitFor(() => !File.Exists(page));
+		}
+
 		/// <summary>
 		/// Previews and waits until the run is over, its pages opened and Xtemp cleaned after it.
 		/// Returns what the browser was handed, a page an entry: its file name, a line break, the page.
