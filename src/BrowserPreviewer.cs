@@ -198,7 +198,6 @@ namespace XBrowserPreview
 		{
 			try
 			{
-				System.Reflection.Assembly a = System.Reflection.Assembly.GetExecutingAssembly();
 				// CreateDirectory also returns an existing folder, so this works whether or not a
 				// preview has run before.
 				DirectoryInfo info = Directory.CreateDirectory(Path.GetTempPath() + "Xtemp");
